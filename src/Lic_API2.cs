@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using static QuareZa.Lic_API;
 
@@ -157,5 +158,37 @@ namespace QuareZa {
         SingleInstall = 1,
         MultiInstall = 2,
     };
+
+    /// <summary>
+    /// The native licence object. The marshaller creates it through the parameterless constructor,
+    /// and releasing it frees the object through the IntPtr overload of DeleteLicenseObject.
+    /// </summary>
+    class LicenseSafeHandle : SafeHandleZeroOrMinusOneIsInvalid {
+        public LicenseSafeHandle() : base(true) { }
+
+        protected override bool ReleaseHandle() {
+            DeleteLicenseObject(handle);
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Passed by value to PassModuleInfoCallback.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    struct ModuleInfoNative {
+        public ModuleId mod_id;
+        public Int64 expiration_date;
+    }
+
+    /// <summary>
+    /// One field of the licence response, passed by value to PassResponseCallback; name arrives as
+    /// ANSI and value as UTF-16, as PassStringCallback passes them.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    struct ResponseInfoNative {
+        [MarshalAs(UnmanagedType.LPStr)] public string name;
+        [MarshalAs(UnmanagedType.LPWStr)] public string value;
+    }
 
 } // namespace end
