@@ -95,10 +95,14 @@ License *CreateLicenseObject(GetParamCallback getter, SetParamCallback setter) {
     return lic;
 }
 
-License *QueryLicenseKeyInfo(const char *license_key, const char *trusted_storage, const uint32_t version[4]) {
-    License *lic = calloc(1, sizeof(License));
-    lic->request[rqpLicenseKey] = utf8_to_utf16(license_key ? license_key : "");
+void SetLicenseVersion(License *lic, const uint32_t version[4]) {
     memcpy(lic->version, version, sizeof(lic->version));
+}
+
+License *QueryLicenseKeyInfo(const char *license_key, const char *trusted_storage, const uint32_t version[4]) {
+    License *lic = CreateLicenseObject(NULL, NULL);
+    lic->request[rqpLicenseKey] = utf8_to_utf16(license_key ? license_key : "");
+    SetLicenseVersion(lic, version);
     activate(lic, trusted_storage ? trusted_storage : "");
     return lic;
 }
@@ -107,10 +111,6 @@ void DeleteLicenseObject(License *lic) {
     for (int i = 0; i < rqpUnknown_Last; i++) free(lic->request[i]);
     free(lic->info_value);
     free(lic);
-}
-
-void SetLicenseVersion(License *lic, const uint32_t version[4]) {
-    memcpy(lic->version, version, sizeof(lic->version));
 }
 
 void SetLicenseUserInfo(License *lic, int32_t index, const uint16_t *value) {
