@@ -1,8 +1,5 @@
 using System;
-using System.Net.WebSockets;
 using System.Runtime.InteropServices;
-using Microsoft.Win32.SafeHandles;
-using static QuareZa.Lic_API;
 
 namespace QuareZa {
 
