@@ -8,7 +8,7 @@
 #include <string.h>
 #include <openssl/ssl.h>
 
-/* ErrorType and RequestParam numbers of Lic_API2.cs */
+/* ErrorType and RequestParam numbers of LicenseTypes.cs */
 enum { NoError = 0, NoValidDataProvided = 4, NoLicenseRecord = 5, InvalidEncryption1 = 7,
        ActivationIsRequred = 17, LicenseKeyIsRequired = 18, MissingTrustedStorage = 23, KeyNotFound = 28 };
 enum { rqpLicenseKey = 1, rqpUnknown_Last = 20 };
